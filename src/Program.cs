@@ -77,14 +77,14 @@ namespace week_json_maker
 
                 foreach (string folder in allFolders)
                 {
-                    // Matching requires backslashes on both sides, so only folders nested under a
+                    // Matching requires separators on both sides, so only folders nested under a
                     // "data" or "songs" folder are collected, not those folders themselves.
-                    if (folder.Contains("\\data\\"))
+                    if (folder.Contains(Path.DirectorySeparatorChar + "data" + Path.DirectorySeparatorChar))
                     {
                         dataFolders.Add(folder);
                     }
 
-                    if (folder.Contains("\\songs\\"))
+                    if (folder.Contains(Path.DirectorySeparatorChar + "songs" + Path.DirectorySeparatorChar))
                     {
                         songFolders.Add(folder);
                     }
@@ -98,9 +98,9 @@ namespace week_json_maker
                 {
                     try
                     {
-                        // Substring keeps the leading backslash, so the target is built from
-                        // "...\mods\songs" plus "\name" in lowercase.
-                        Move(folder, path + "\\mods\\songs\\" + folder.Substring(folder.LastIndexOf('\\')).ToLower());
+                        // Substring keeps the leading separator, so the target is built from
+                        // the mods/songs folder plus "<separator>name" in lowercase.
+                        Move(folder, Path.Combine(path, "mods", "songs") + folder.Substring(folder.LastIndexOf(Path.DirectorySeparatorChar)).ToLower());
                     }
                     catch (Exception e)
                     {
@@ -113,7 +113,7 @@ namespace week_json_maker
                 {
                     try
                     {
-                        Move(folder, path + "\\mods\\data\\" + folder.Substring(folder.LastIndexOf('\\')).ToLower());
+                        Move(folder, Path.Combine(path, "mods", "data") + folder.Substring(folder.LastIndexOf(Path.DirectorySeparatorChar)).ToLower());
                     }
                     catch (Exception e)
                     {
@@ -133,12 +133,12 @@ namespace week_json_maker
 
                 foreach (string folder in allFolders)
                 {
-                    if (folder.Contains("\\data\\"))
+                    if (folder.Contains(Path.DirectorySeparatorChar + "data" + Path.DirectorySeparatorChar))
                     {
                         dataFolders.Add(folder);
                     }
 
-                    if (folder.Contains("\\songs\\"))
+                    if (folder.Contains(Path.DirectorySeparatorChar + "songs" + Path.DirectorySeparatorChar))
                     {
                         songFolders.Add(folder);
                     }
@@ -163,7 +163,7 @@ namespace week_json_maker
                         // Failures are swallowed, including the case where a lowercase file of
                         // that name already exists; the rename below then works on whatever path
                         // the lowercase name points to.
-                        File.Move(folder, folder.ToLower());
+                        File.Move(folder, Path.Combine(Path.GetDirectoryName(folder), Path.GetFileName(folder).ToLower()));
                     }
                     catch (Exception) { }
 
@@ -174,13 +174,13 @@ namespace week_json_maker
                     {
                         // Strips "-normal" so "bop-normal.json" becomes "bop.json", which the week
                         // grouping below treats as the "normal" difficulty.
-                        File.Move(folder.ToLower(), folder.ToLower().Replace("-normal",""));
+                        File.Move(Path.Combine(Path.GetDirectoryName(folder), Path.GetFileName(folder).ToLower()), Path.Combine(Path.GetDirectoryName(folder), Path.GetFileName(folder).ToLower().Replace("-normal","")));
                     }
                 }
 
 
-                dataFolders = Directory.GetDirectories(path + "\\mods\\data", "*", SearchOption.TopDirectoryOnly).ToList();
-                songFolders = Directory.GetDirectories(path + "\\mods\\songs", "*", SearchOption.TopDirectoryOnly).ToList();
+                dataFolders = Directory.GetDirectories(Path.Combine(path, "mods", "data"), "*", SearchOption.TopDirectoryOnly).ToList();
+                songFolders = Directory.GetDirectories(Path.Combine(path, "mods", "songs"), "*", SearchOption.TopDirectoryOnly).ToList();
 
                 List<string> toExport = new List<string>();
 
@@ -196,16 +196,16 @@ namespace week_json_maker
                     {
                         if (song.EndsWith(".json") && !song.Contains("credits"))
                         {
-                            toExport.Add("mods\\data\\" + folder.Substring(folder.LastIndexOf('\\') + 1).ToLower() + "\\" + song.Substring(song.LastIndexOf('\\') + 1).ToLower());
+                            toExport.Add("mods\\data\\" + folder.Substring(folder.LastIndexOf(Path.DirectorySeparatorChar) + 1).ToLower() + "\\" + song.Substring(song.LastIndexOf(Path.DirectorySeparatorChar) + 1).ToLower());
                         }
                     }
 
                     // Both capitalizations are listed because the audio file names' case is left
                     // as it was.
-                    toExport.Add("mods\\songs\\" + folder.Substring(folder.LastIndexOf('\\') + 1).ToLower() + "\\" + "Voices.ogg");
-                    toExport.Add("mods\\songs\\" + folder.Substring(folder.LastIndexOf('\\') + 1).ToLower() + "\\" + "Inst.ogg");
-                    toExport.Add("mods\\songs\\" + folder.Substring(folder.LastIndexOf('\\') + 1).ToLower() + "\\" + "voices.ogg");
-                    toExport.Add("mods\\songs\\" + folder.Substring(folder.LastIndexOf('\\') + 1).ToLower() + "\\" + "inst.ogg");
+                    toExport.Add("mods\\songs\\" + folder.Substring(folder.LastIndexOf(Path.DirectorySeparatorChar) + 1).ToLower() + "\\" + "Voices.ogg");
+                    toExport.Add("mods\\songs\\" + folder.Substring(folder.LastIndexOf(Path.DirectorySeparatorChar) + 1).ToLower() + "\\" + "Inst.ogg");
+                    toExport.Add("mods\\songs\\" + folder.Substring(folder.LastIndexOf(Path.DirectorySeparatorChar) + 1).ToLower() + "\\" + "voices.ogg");
+                    toExport.Add("mods\\songs\\" + folder.Substring(folder.LastIndexOf(Path.DirectorySeparatorChar) + 1).ToLower() + "\\" + "inst.ogg");
 
                     for(int i=0;i < toExport.Count;i++)
                     {
@@ -213,7 +213,7 @@ namespace week_json_maker
                     }
                     
                     // Throws if the _changes folder does not already exist in the repository.
-                    File.WriteAllLines(path + @"\_changes\" + folder.Substring(folder.LastIndexOf('\\')).ToLower() + ".txt", toExport);
+                    File.WriteAllLines(Path.Combine(path, "_changes") + folder.Substring(folder.LastIndexOf(Path.DirectorySeparatorChar)).ToLower() + ".txt", toExport);
 
                 }
 
@@ -227,9 +227,9 @@ namespace week_json_maker
                     songs420.Add("mods/weeks/" + week + ".json");
                 }
 
-                File.WriteAllLines(path + @"\_changes\songs420.txt", songs420);
+                File.WriteAllLines(Path.Combine(path, "_changes", "songs420.txt"), songs420);
 
-                dataFolders = Directory.GetDirectories(path + "\\mods\\data", "*", SearchOption.TopDirectoryOnly).ToList();
+                dataFolders = Directory.GetDirectories(Path.Combine(path, "mods", "data"), "*", SearchOption.TopDirectoryOnly).ToList();
 
                 List<WeekFile> json = new List<WeekFile>();
 
@@ -246,22 +246,22 @@ namespace week_json_maker
                         // Matching is by first character against lowercase letters only, so
                         // folders starting with a digit or uppercase letter appear in no week
                         // file.
-                        if (folder.Substring(folder.LastIndexOf('\\') + 1).StartsWith(weeks[x]))
+                        if (folder.Substring(folder.LastIndexOf(Path.DirectorySeparatorChar) + 1).StartsWith(weeks[x]))
                         {
                             List<string> all = Directory.GetFiles(folder).ToList();
                             List<string> difficulty = new List<string>();
 
                             foreach (string jsonFile in all)
                             {
-                                string fileName = jsonFile.Substring(jsonFile.LastIndexOf('\\') + 1);
+                                string fileName = jsonFile.Substring(jsonFile.LastIndexOf(Path.DirectorySeparatorChar) + 1);
 
                                 if (fileName.EndsWith(".json")){
 
                                     // Only charts whose file name contains the folder name count
                                     // as difficulties; other json files in the folder are skipped.
-                                    if (fileName.Contains(folder.Substring(folder.LastIndexOf('\\')+1)))
+                                    if (fileName.Contains(folder.Substring(folder.LastIndexOf(Path.DirectorySeparatorChar)+1)))
                                     {
-                                        string folderName = folder.Substring(folder.LastIndexOf('\\') + 1);
+                                        string folderName = folder.Substring(folder.LastIndexOf(Path.DirectorySeparatorChar) + 1);
                                         string fileNameNoExt = fileName.Remove(fileName.IndexOf(".json"));
                                         // Removes every occurrence of the folder name, so for
                                         // folder "bop" the file "bop-hard.json" leaves "-hard" and
@@ -284,7 +284,7 @@ namespace week_json_maker
 
                             // Each entry is [songName, "diff1,diff2"], a two-element array in the
                             // serialized JSON.
-                            json[x].songs.Add(new ArrayList() { folder.Substring(folder.LastIndexOf('\\') + 1) });
+                            json[x].songs.Add(new ArrayList() { folder.Substring(folder.LastIndexOf(Path.DirectorySeparatorChar) + 1) });
 
                             string difs = "";
                             foreach (string diff in difficulty)
@@ -312,7 +312,7 @@ namespace week_json_maker
 
                     // Requires mods\weeks to exist; all 26 files are rewritten, including those
                     // with no songs.
-                    File.WriteAllText(path + @"\mods\weeks\" + weeks[i] + ".json", jsonToW);
+                    File.WriteAllText(Path.Combine(path, "mods", "weeks", weeks[i] + ".json"), jsonToW);
                 }
 
 
