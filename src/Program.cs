@@ -79,12 +79,12 @@ namespace week_json_maker
                 {
                     // Matching requires separators on both sides, so only folders nested under a
                     // "data" or "songs" folder are collected, not those folders themselves.
-                    if (folder.Contains(Path.DirectorySeparatorChar + "data" + Path.DirectorySeparatorChar))
+                    if (folder.Substring(Path.TrimEndingDirectorySeparator(path).Length).Contains(Path.DirectorySeparatorChar + "data" + Path.DirectorySeparatorChar))
                     {
                         dataFolders.Add(folder);
                     }
 
-                    if (folder.Contains(Path.DirectorySeparatorChar + "songs" + Path.DirectorySeparatorChar))
+                    if (folder.Substring(Path.TrimEndingDirectorySeparator(path).Length).Contains(Path.DirectorySeparatorChar + "songs" + Path.DirectorySeparatorChar))
                     {
                         songFolders.Add(folder);
                     }
@@ -133,12 +133,12 @@ namespace week_json_maker
 
                 foreach (string folder in allFolders)
                 {
-                    if (folder.Contains(Path.DirectorySeparatorChar + "data" + Path.DirectorySeparatorChar))
+                    if (folder.Substring(Path.TrimEndingDirectorySeparator(path).Length).Contains(Path.DirectorySeparatorChar + "data" + Path.DirectorySeparatorChar))
                     {
                         dataFolders.Add(folder);
                     }
 
-                    if (folder.Contains(Path.DirectorySeparatorChar + "songs" + Path.DirectorySeparatorChar))
+                    if (folder.Substring(Path.TrimEndingDirectorySeparator(path).Length).Contains(Path.DirectorySeparatorChar + "songs" + Path.DirectorySeparatorChar))
                     {
                         songFolders.Add(folder);
                     }
@@ -148,33 +148,35 @@ namespace week_json_maker
                 foreach (string folder in songFolders)
                 {
                     // Everything under songs except .ogg audio is removed; the comparison is
-                    // case-sensitive, so ".OGG" files are deleted too.
-                    if (!folder.EndsWith(".ogg"))
+                    // case-insensitive, so ".OGG" files are kept too.
+                    if (!folder.EndsWith(".ogg", StringComparison.OrdinalIgnoreCase))
                         File.Delete(folder);
                 }
 
                 foreach (string folder in dataFolders)
                 {
-                    if (!folder.EndsWith(".json"))
+                    if (!folder.EndsWith(".json", StringComparison.OrdinalIgnoreCase))
+                    {
                         File.Delete(folder);
+                        continue;
+                    }
 
                     try
                     {
-                        // Failures are swallowed, including the case where a lowercase file of
-                        // that name already exists; the rename below then works on whatever path
-                        // the lowercase name points to.
-                        File.Move(folder, Path.Combine(Path.GetDirectoryName(folder), Path.GetFileName(folder).ToLower()));
+                        // Replaces a lowercase file of that name left by an earlier run, as Move
+                        // does; other failures are swallowed.
+                        File.Move(folder, Path.Combine(Path.GetDirectoryName(folder), Path.GetFileName(folder).ToLower()), true);
                     }
                     catch (Exception) { }
 
-                    // Runs even when the file was just deleted for not being .json, or when the
+                    // Runs only for the kept .json files, also when the
                     // lowercase move failed; a throw here leaves this try and ends the whole run
                     // in the outer handler.
                     if (folder.ToLower().Contains("-normal"))
                     {
                         // Strips "-normal" so "bop-normal.json" becomes "bop.json", which the week
                         // grouping below treats as the "normal" difficulty.
-                        File.Move(Path.Combine(Path.GetDirectoryName(folder), Path.GetFileName(folder).ToLower()), Path.Combine(Path.GetDirectoryName(folder), Path.GetFileName(folder).ToLower().Replace("-normal","")));
+                        File.Move(Path.Combine(Path.GetDirectoryName(folder), Path.GetFileName(folder).ToLower()), Path.Combine(Path.GetDirectoryName(folder), Path.GetFileName(folder).ToLower().Replace("-normal","")), true);
                     }
                 }
 

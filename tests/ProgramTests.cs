@@ -29,7 +29,8 @@ namespace week_json_maker.Tests
         }
     }
 
-    // Runs the program on a new batch in a temp folder with capitals in its path; one class,
+    // Runs the program on a new batch in a temp folder with capitals in its path, the input under
+    // a "songs" folder and the repo under a "data" folder; one class,
     // so the tests that set Console.In and Console.Out never run in parallel.
     public class RunTests : IDisposable
     {
@@ -38,9 +39,9 @@ namespace week_json_maker.Tests
 
         public RunTests()
         {
-            input = Path.Combine(root, "In");
-            repo = Path.Combine(root, "Repo");
-            foreach (var file in new[] { "songs/Bop/Inst.ogg", "songs/Bop/Readme.txt", "data/Bop/Bop-Hard.json", "data/Bop/bop-normal.json", "data/Bop/notes.txt" })
+            input = Path.Combine(root, "songs", "In");
+            repo = Path.Combine(root, "data", "Repo");
+            foreach (var file in new[] { "songs/Bop/Inst.ogg", "songs/Bop/Voices.OGG", "songs/Bop/Readme.txt", "data/Bop/Bop-Hard.json", "data/Bop/bop-normal.json", "data/Bop/notes-normal.txt" })
             {
                 Directory.CreateDirectory(Path.GetDirectoryName(Path.Combine(input, file)));
                 File.WriteAllText(Path.Combine(input, file), "{}");
@@ -76,8 +77,19 @@ namespace week_json_maker.Tests
         public void CleansAndRenamesFiles()
         {
             Run();
-            Assert.Equal(new[] { "Inst.ogg" }, Files("songs"));
+            Assert.Equal(new[] { "Inst.ogg", "Voices.OGG" }, Files("songs"));
             Assert.Equal(new[] { "bop-hard.json", "bop.json" }, Files("data"));
+        }
+
+        [Fact]
+        public void ReplacesChartsOfAnEarlierRun()
+        {
+            var earlier = Directory.CreateDirectory(Path.Combine(repo, "mods", "data", "bop")).FullName;
+            File.WriteAllText(Path.Combine(earlier, "bop.json"), "old");
+            File.WriteAllText(Path.Combine(earlier, "bop-hard.json"), "old");
+            Run();
+            Assert.Equal(new[] { "bop-hard.json", "bop.json" }, Files("data"));
+            Assert.Equal("{}", File.ReadAllText(Path.Combine(earlier, "bop.json")));
         }
 
         [Fact]
