@@ -79,12 +79,13 @@ namespace week_json_maker
                 {
                     // Matching requires separators on both sides, so only folders nested under a
                     // "data" or "songs" folder are collected, not those folders themselves.
-                    if (folder.Substring(Path.TrimEndingDirectorySeparator(path).Length).Contains(Path.DirectorySeparatorChar + "data" + Path.DirectorySeparatorChar))
+                    string relative = folder.Substring(Path.TrimEndingDirectorySeparator(path).Length);
+                    if (relative.Contains(Path.DirectorySeparatorChar + "data" + Path.DirectorySeparatorChar))
                     {
                         dataFolders.Add(folder);
                     }
 
-                    if (folder.Substring(Path.TrimEndingDirectorySeparator(path).Length).Contains(Path.DirectorySeparatorChar + "songs" + Path.DirectorySeparatorChar))
+                    if (relative.Contains(Path.DirectorySeparatorChar + "songs" + Path.DirectorySeparatorChar))
                     {
                         songFolders.Add(folder);
                     }
@@ -133,12 +134,13 @@ namespace week_json_maker
 
                 foreach (string folder in allFolders)
                 {
-                    if (folder.Substring(Path.TrimEndingDirectorySeparator(path).Length).Contains(Path.DirectorySeparatorChar + "data" + Path.DirectorySeparatorChar))
+                    string relative = folder.Substring(Path.TrimEndingDirectorySeparator(path).Length);
+                    if (relative.Contains(Path.DirectorySeparatorChar + "data" + Path.DirectorySeparatorChar))
                     {
                         dataFolders.Add(folder);
                     }
 
-                    if (folder.Substring(Path.TrimEndingDirectorySeparator(path).Length).Contains(Path.DirectorySeparatorChar + "songs" + Path.DirectorySeparatorChar))
+                    if (relative.Contains(Path.DirectorySeparatorChar + "songs" + Path.DirectorySeparatorChar))
                     {
                         songFolders.Add(folder);
                     }
